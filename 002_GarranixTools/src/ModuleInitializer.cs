@@ -10,6 +10,7 @@ namespace Garranix.Tools
         /// Must run before any type from an embedded library is touched, or the runtime fails to
         /// load it before this handler is attached.
         /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Run()
         {
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomainAssemblyResolve;

@@ -14,6 +14,7 @@ namespace Garranix.Tools
         /// Must run before any type from an embedded assembly is first touched, or resolution fails
         /// before the handler exists.
         /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Run()
         {
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;

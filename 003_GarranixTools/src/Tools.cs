@@ -12,7 +12,7 @@ using Garranix.Classes;
 
 namespace Garranix.Tools
 {
-    internal static class Tools
+    internal static partial class Tools
     {
         public static int RunProcess(string sProcess, string sArguments)
         {
@@ -149,6 +149,13 @@ namespace Garranix.Tools
             TheLog.WriteLine(string.Format("Running process: {0} {1}", sProcess, sArguments));
 
             int nProcExitCode;
+            // Windows finds a bare name in the working folder. Mono finds neither that nor a path
+            // holding '\', so there the program is started through mono itself.
+            if (File.Exists(sProcess) && Type.GetType("Mono.Runtime") != null)
+            {
+                sArguments = "\"" + Path.GetFullPath(sProcess) + "\" " + sArguments;
+                sProcess = "mono";
+            }
             var startInfo = new ProcessStartInfo(sProcess, sArguments);
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardError = true;

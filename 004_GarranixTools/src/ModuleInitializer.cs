@@ -12,6 +12,7 @@ namespace Garranix.Tools
         /// Hooks the resolver so references missing from disk are loaded from embedded resources;
         /// must run before any such reference is first used.
         /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Run() {
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomainAssemblyResolve;
         }

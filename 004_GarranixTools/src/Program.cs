@@ -14,7 +14,7 @@ namespace Garranix.Tools
 		[STAThread]
 		private static void Main(string[] args)
 		{
-			using (TORLADORLog.InitLog())
+			using (RSDLog.InitLog())
 			{
 				try
 				{

@@ -9,6 +9,7 @@ namespace Garranix.Tools
 {
     internal class ModuleInitializer
     {
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Run()
         {
             // Has to be registered before any type from an embedded assembly is touched, or the

@@ -16,7 +16,7 @@ namespace Garranix.Tools
         {         
             CmdParams oCmdParams = new CmdParams(args);            
 
-            using (TORLADORLog oLog = TORLADORLog.InitLog())
+            using (RSDLog oLog = RSDLog.InitLog())
             {
                 GarranixDotNetZipLib oZipLib = null;
 
@@ -92,7 +92,7 @@ namespace Garranix.Tools
                     // unpacked folder.
                     Tools.SetWorkingFolder(tempDir);
 
-                    bool autoClose = TORLADORWarnings.WarningFileExists();
+                    bool autoClose = RSDWarnings.WarningFileExists();
 
                     bool bNeedsSQL2008F = Tools.SystemNeedsSQL2008();
                     bool bSQLServerInstalled = Tools.SQLServerInstalled();

@@ -6,6 +6,7 @@ namespace Garranix.Tools
 {
     class ModuleInitializer
     {
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Run()
         {
             //Look for 'dependency' assemblies in this Exe
