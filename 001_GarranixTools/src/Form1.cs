@@ -36,7 +36,7 @@ namespace Garranix.Tools
             var filename = Program.CommandLine.FileName; 
             // A relative settings path is resolved against the executable's folder, not the
             // working directory.
-            if (!Path.IsPathRooted(filename)) filename = Path.Combine(basedir, filename);
+            if (filename != null && !Path.IsPathRooted(filename)) filename = Path.Combine(basedir, filename);
             if (File.Exists(filename))
             {
                 TheLog.WriteLine("Loading settings from {0}", filename);

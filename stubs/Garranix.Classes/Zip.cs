@@ -32,15 +32,24 @@ namespace Garranix.Classes
             _zip = ZipFile.Read(archive);
         }
 
+        /// <summary>
+        /// The entries' paths with '/' between folders, as the zip format has it, also where the
+        /// archive was written with '\'.
+        /// </summary>
         public IEnumerable<string> GetFiles()
         {
-            return _zip.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName).ToList();
+            return _zip.Entries.Where(e => !e.IsDirectory).Select(e => Name(e)).ToList();
+        }
+
+        private static string Name(ZipEntry entry)
+        {
+            return entry.FileName.Replace('\\', '/');
         }
 
         public Stream GetFileStream(string sFile)
         {
             var stream = new MemoryStream();
-            _zip[sFile].Extract(stream);
+            _zip.Entries.First(e => Name(e) == sFile).Extract(stream);
             stream.Position = 0;
             return stream;
         }

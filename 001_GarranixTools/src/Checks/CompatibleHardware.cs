@@ -111,6 +111,7 @@ namespace Garranix.Tools.Checks
             // decide when to omit the attribute on write.
             MinMemory = 0;
             MaxMemory = 1048576;
+            Architecture = Architecture.All;
             FailureMessage = null;
             Init();
         }
