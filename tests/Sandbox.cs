@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -16,6 +17,9 @@ namespace Garranix.Tools.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "garranix-" + Guid.NewGuid().ToString("N"));
         public string Work { get { return Path.Combine(Dir, "work"); } }
         public string Reg { get { return Path.Combine(Dir, "reg"); } }
+
+        /// <summary>More environment for the programs run, e.g. USER.</summary>
+        public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
 
         public Sandbox()
         {
@@ -63,7 +67,9 @@ namespace Garranix.Tools.Tests
             start.WorkingDirectory = sFolder;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Reg;
             start.EnvironmentVariables["temp"] = Work;
-            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot, "stubs", "reg") + ":" + Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot, "stubs", "reg") + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            foreach (var pair in Environment)
+                start.EnvironmentVariables[pair.Key] = pair.Value;
             using (Process process = Process.Start(start))
             {
                 Assert(process.WaitForExit(300000), sExePath + " did not end");

@@ -27,7 +27,7 @@ namespace Garranix.Classes
             {
                 object major = key?.GetValue("CurrentMajorVersionNumber");
                 object minor = key?.GetValue("CurrentMinorVersionNumber");
-                string version = major != null ? major + "." + minor : key?.GetValue("CurrentVersion") as string;
+                string version = major != null ? major + "." + (minor ?? 0) : key?.GetValue("CurrentVersion") as string;
                 int build, revision;
                 int.TryParse(key?.GetValue("CurrentBuildNumber") as string, out build);
                 revision = Convert.ToInt32(key?.GetValue("UBR") ?? 0);
