@@ -87,7 +87,7 @@ namespace Garranix.Tools.Tests
                 string[] slips = Directory.GetFiles(printDir, "TR*.txt");
                 string slip = File.ReadAllText(Assert.Single(slips));
                 Assert.Contains("Filiaal   7 Centrum", slip);
-                Assert.Contains("Kassa     1 " + Environment.MachineName, slip);
+                Assert.Contains("Kassa     1 " + Environment.MachineName.Substring(0, Math.Min(16, Environment.MachineName.Length)), slip);
                 Assert.Contains("Required Files   Failed", slip);
                 Assert.Contains("Hardware Checks  Success", slip);
                 Assert.Contains("<B>NIET<N>", slip);
