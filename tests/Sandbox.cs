@@ -57,14 +57,10 @@ namespace Garranix.Tools.Tests
         /// <summary>Runs a built exe under mono in the work folder; the exit code as Windows gives it.</summary>
         public int Run(string sExe, params string[] args)
         {
-            return RunIn(Work, Path.Combine(BinDir, sExe), args);
-        }
-
-        public int RunIn(string sFolder, string sExePath, params string[] args)
-        {
+            string sExePath = Path.Combine(BinDir, sExe);
             var start = new ProcessStartInfo("mono", "\"" + sExePath + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")));
             start.UseShellExecute = false;
-            start.WorkingDirectory = sFolder;
+            start.WorkingDirectory = Work;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Reg;
             start.EnvironmentVariables["temp"] = Work;
             start.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot, "stubs", "reg") + ":" + System.Environment.GetEnvironmentVariable("PATH");

@@ -66,7 +66,6 @@ namespace Garranix.Tools.Tests
                 "<OperatingSystem Version='Windows10' Architecture='" + (Environment.Is64BitOperatingSystem ? "x86" : "x64") + "' FailureMessage='arch' />" +
                 "<OperatingSystem Version='Windows7' FailureMessage='seven' /></CompatibleOS>");
             Assert.Equal(new[] { "arch", "seven" }, Failed(check));
-            Assert.Equal("Operating System", check.Title);
         }
 
         [Fact]

@@ -20,21 +20,22 @@ namespace Garranix.Classes
         internal static RSDLog Current;
         private static readonly object Sync = new object();
         private readonly StreamWriter _writer;
-        private readonly bool _console;
 
-        private RSDLog(string sLogFile, bool bAppend, bool bConsole, Encoding encoding)
+        private RSDLog(string sLogFile, bool bAppend)
         {
             string fullPath = Path.GetFullPath(sLogFile);
             Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
             var stream = new FileStream(fullPath, bAppend ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
-            _writer = new StreamWriter(stream, encoding ?? new UTF8Encoding(false)) { AutoFlush = true };
-            _console = bConsole;
+            _writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
         }
 
-        public static RSDLog InitLog(bool bAppend = true, string sLogFile = null, string sHeader = "", bool bConsole = false, Encoding encoding = null)
+        /// <summary>
+        /// The three forms called: InitLog(), InitLog(bAppend) and InitLog(true, null, "", false, null).
+        /// </summary>
+        public static RSDLog InitLog(bool bAppend = true, string sLogFile = null, string sHeader = "", bool bConsole = false, string sUnused = null)
         {
             string exeName = Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "log");
-            var log = new RSDLog(sLogFile ?? @"c:\lorrolio\logs\" + exeName + ".log", bAppend, bConsole, encoding);
+            var log = new RSDLog(sLogFile ?? @"c:\lorrolio\logs\" + exeName + ".log", bAppend);
             Current = log;
             if (!string.IsNullOrEmpty(sHeader))
                 TheLog.WriteLine(sHeader);
@@ -46,8 +47,6 @@ namespace Garranix.Classes
             lock (Sync)
             {
                 _writer.WriteLine(sLine);
-                if (_console)
-                    Console.WriteLine(sLine);
             }
         }
 

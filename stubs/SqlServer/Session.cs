@@ -201,84 +201,35 @@ internal sealed class Session(TcpClient client, string pgConnString)
         Execute((string)values[0].Value!, values.Skip(2).ToList(), true);
     }
 
+    /// <summary>The parameter types the callers send: INTN and NVARCHAR.</summary>
     private static object? ReadValue(byte[] data, ref int pos)
     {
         byte type = data[pos++];
-        switch (type)
+        if (type == 0x26)
         {
-            case 0x30: return data[pos++];
-            case 0x32: return data[pos++] != 0;
-            case 0x34: pos += 2; return BitConverter.ToInt16(data, pos - 2);
-            case 0x38: pos += 4; return BitConverter.ToInt32(data, pos - 4);
-            case 0x7F: pos += 8; return BitConverter.ToInt64(data, pos - 8);
-            case 0x26: // INTN
-            case 0x68: // BITN
-            case 0x6D: // FLTN
+            pos++; // max length
+            int length = data[pos++];
+            pos += length;
+            return length switch
             {
-                pos++;
-                int length = data[pos++];
-                int at = pos;
-                pos += length;
-                return length switch
-                {
-                    0 => null,
-                    1 when type == 0x68 => data[at] != 0,
-                    1 => (short)data[at],
-                    2 => BitConverter.ToInt16(data, at),
-                    4 when type == 0x6D => BitConverter.ToSingle(data, at),
-                    4 => BitConverter.ToInt32(data, at),
-                    _ when type == 0x6D => BitConverter.ToDouble(data, at),
-                    _ => BitConverter.ToInt64(data, at),
-                };
-            }
-            case 0xE7: // NVARCHAR
-            case 0xEF: // NCHAR
-            case 0xA7: // VARCHAR
-            case 0xAF: // CHAR
-            {
-                int max = BitConverter.ToUInt16(data, pos);
-                pos += 2 + 5; // max length, collation
-                Encoding encoding = type is 0xE7 or 0xEF ? Encoding.Unicode : Encoding.Latin1;
-                byte[]? bytes = max == 0xFFFF ? ReadPlp(data, ref pos) : ReadShort(data, ref pos);
-                return bytes == null ? null : encoding.GetString(bytes);
-            }
-            case 0x63: // NTEXT
-            {
-                pos += 4 + 5; // max length, collation
-                int length = BitConverter.ToInt32(data, pos);
-                pos += 4;
-                pos += length;
-                return length < 0 ? null : Encoding.Unicode.GetString(data, pos - length, length);
-            }
-            default:
-                throw new NotSupportedException($"Parameter type 0x{type:X2} is not supported");
+                0 => null,
+                1 => (short)data[pos - 1],
+                2 => BitConverter.ToInt16(data, pos - 2),
+                4 => BitConverter.ToInt32(data, pos - 4),
+                _ => BitConverter.ToInt64(data, pos - 8),
+            };
         }
-    }
-
-    private static byte[]? ReadShort(byte[] data, ref int pos)
-    {
-        int length = BitConverter.ToUInt16(data, pos);
-        pos += 2;
-        if (length == 0xFFFF)
-            return null;
-        pos += length;
-        return data[(pos - length)..pos];
-    }
-
-    private static byte[]? ReadPlp(byte[] data, ref int pos)
-    {
-        ulong total = BitConverter.ToUInt64(data, pos);
-        pos += 8;
-        if (total == ulong.MaxValue)
-            return null;
-        var bytes = new MemoryStream();
-        for (int chunk; (chunk = BitConverter.ToInt32(data, pos)) != 0; pos += chunk)
+        if (type == 0xE7)
         {
-            pos += 4;
-            bytes.Write(data, pos, chunk);
+            pos += 2 + 5; // max length, collation
+            int length = BitConverter.ToUInt16(data, pos);
+            pos += 2;
+            if (length == 0xFFFF)
+                return null;
+            pos += length;
+            return Encoding.Unicode.GetString(data, pos - length, length);
         }
-        pos += 4;
-        return bytes.ToArray();
+        throw new NotSupportedException($"Parameter type 0x{type:X2} is not supported");
     }
 
     // ---- statements ----
@@ -341,10 +292,8 @@ internal sealed class Session(TcpClient client, string pgConnString)
         {
             t.Bytes([0, 0, 0, 0]).UShort(0x0001); // user type, flags: nullable
             Type type = reader.GetFieldType(i);
-            if (type == typeof(int) || type == typeof(long) || type == typeof(short))
+            if (IsInteger(type))
                 t.Byte(0x26).Byte((byte)(type == typeof(int) ? 4 : type == typeof(long) ? 8 : 2));
-            else if (type == typeof(bool))
-                t.Byte(0x68).Byte(1);
             else
                 t.Byte(0xE7).UShort(8000).Bytes(Collation); // NVARCHAR(4000)
             byte[] name = Encoding.Unicode.GetBytes(reader.GetName(i));
@@ -360,8 +309,7 @@ internal sealed class Session(TcpClient client, string pgConnString)
             object value = reader.GetValue(i);
             switch (value)
             {
-                case DBNull when reader.GetFieldType(i) == typeof(int) || reader.GetFieldType(i) == typeof(long)
-                                 || reader.GetFieldType(i) == typeof(short) || reader.GetFieldType(i) == typeof(bool):
+                case DBNull when IsInteger(reader.GetFieldType(i)):
                     t.Byte(0);
                     break;
                 case DBNull:
@@ -370,7 +318,6 @@ internal sealed class Session(TcpClient client, string pgConnString)
                 case int n: t.Byte(4).Bytes(BitConverter.GetBytes(n)); break;
                 case long n: t.Byte(8).Bytes(BitConverter.GetBytes(n)); break;
                 case short n: t.Byte(2).Bytes(BitConverter.GetBytes(n)); break;
-                case bool b: t.Byte(1).Byte((byte)(b ? 1 : 0)); break;
                 default:
                 {
                     string text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "";
@@ -381,6 +328,8 @@ internal sealed class Session(TcpClient client, string pgConnString)
             }
         }
     }
+
+    private static bool IsInteger(Type type) => type == typeof(int) || type == typeof(long) || type == typeof(short);
 
     private static byte[] Done(byte token, ushort status, ushort command, long rows) =>
         new Tokens().Byte(token).UShort(status).UShort(command).Bytes(BitConverter.GetBytes(rows)).ToArray();

@@ -55,7 +55,7 @@ CONF
 kdb5_util create -s -r "$realm" -P "$(head -c 16 /dev/urandom | base64)" >/dev/null 2>&1
 password=$(head -c 16 /dev/urandom | base64)
 kadmin.local -q "addprinc -pw $password $(id -un)" >/dev/null 2>&1
-for spn in MSSQLSvc/localhost MSSQLSvc/localhost:1433 MSSQLSvc/localhost:14330 MSSQLSvc/localhost:aca; do
+for spn in MSSQLSvc/localhost MSSQLSvc/localhost:aca; do
     kadmin.local -q "addprinc -randkey $spn" >/dev/null 2>&1
 done
 krb5kdc -P "$dir/kdc.pid"

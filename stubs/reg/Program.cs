@@ -129,10 +129,7 @@ namespace RegStandIn
                     key = null;
                     string path = line.Substring(1, line.Length - 2);
                     string subKey;
-                    if (path.StartsWith("-"))
-                        Root(path.Substring(1), out subKey).DeleteSubKeyTree(subKey, false);
-                    else
-                        key = Root(path, out subKey).CreateSubKey(subKey);
+                    key = Root(path, out subKey).CreateSubKey(subKey);
                     continue;
                 }
                 if (key == null)
@@ -162,11 +159,6 @@ namespace RegStandIn
 
         private static void SetValue(RegistryKey key, string sName, string sData)
         {
-            if (sData == "-")
-            {
-                key.DeleteValue(sName, false);
-                return;
-            }
             if (sData.StartsWith("\""))
             {
                 int pos = 0;
