@@ -30,6 +30,24 @@ namespace Garranix.Tools.Tests
         }
 
         [Fact]
+        public void ACheckThatThrowsFailsTheRun()
+        {
+            using (var box = new Sandbox())
+            {
+                // Installed without a DisplayVersion: the version check throws.
+                box.Import(@"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0A1B}]", "\"DisplayName\"=\"Shop\"");
+                string profile = box.At("software.profile");
+                File.WriteAllText(profile, "<ApplicationProfile ApplicationName='G Suite'><UsedChecks><Check>RequiredSoftware</Check></UsedChecks>" +
+                    "<RequiredSoftware FailWhen='OneFailed'><Software Guid='{0A1B}' /></RequiredSoftware></ApplicationProfile>");
+                string warnings = box.Work + @"\RSDWarnings.log";
+                File.WriteAllText(warnings, "");
+
+                Assert.Equal(-3, box.Run("LORROLIOSystemCheck.exe", "/f=" + profile, "/autoclose", "/silent"));
+                Assert.StartsWith("Failure - Installed Software: ", File.ReadAllText(warnings));
+            }
+        }
+
+        [Fact]
         public void WithoutProfileExitsMinusOne()
         {
             using (var box = new Sandbox())

@@ -200,6 +200,21 @@ namespace Garranix.Tools.Tests
         }
 
         [Fact]
+        public void SavedProfileLoadsWithTheBoundsItWasSavedWith()
+        {
+            var profile = new ApplicationProfile { CompatibleHardware = new List2<Checks.CompatibleHardware>(), DotNetFrameWork = new List2<Checks.DotNetFrameWork>() };
+            profile.CompatibleHardware.Add(new Checks.CompatibleHardware { MinMemory = 1024, MinMemoryX64 = 2048 });
+            profile.DotNetFrameWork.Add(new Checks.DotNetFrameWork { MaxServicePack = 0 });
+            string file = Path.Combine(_dir, "saved.profile");
+            Assert.True(profile.Save(file));
+
+            var loaded = ApplicationProfile.Load(file);
+            var hardware = loaded.CompatibleHardware.Elements.Single();
+            Assert.Equal(new[] { 1024, 2048 }, new[] { hardware.MinMemory, hardware.MinMemoryX64 });
+            Assert.Equal(0, loaded.DotNetFrameWork.Elements.Single().MaxServicePack);
+        }
+
+        [Fact]
         public void UnknownCheckNameGivesNoCheck()
         {
             Assert.Null(SystemChecks.GetSystemCheck("NoSuchCheck", new ApplicationProfile()));
@@ -228,6 +243,7 @@ namespace Garranix.Tools.Tests
         public void AllFailed_FailsOnlyWhenNothingPasses()
         {
             Assert.True(RunFiles("FailWhen='AllFailed'", Absent, Present).Result);
+            Assert.True(RunFiles("FailWhen='AllFailed'").Result);
             var check = RunFiles("FailWhen='AllFailed'", Absent, Absent);
             Assert.False(check.Result);
             Assert.Equal(new[] { "list" }, Failed(check));

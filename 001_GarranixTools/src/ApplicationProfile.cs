@@ -62,8 +62,12 @@ namespace Garranix.Tools
             [XmlElement]
             public List2<Checks.RequiredRegistryEntry> RequiredRegistryEntry { get; set; }
 
+            private static XmlSerializer _serializer;
+
             private static XmlSerializer CreateSerializer()
             {
+                if (_serializer != null)
+                    return _serializer;
                 // Element names for each check type inside the profile XML, e.g.
                 // <CompatibleOS><OperatingSystem .../></CompatibleOS>. A type left out here keeps
                 // the default name "Elements".
@@ -83,9 +87,9 @@ namespace Garranix.Tools
                 overrides.AddOverride<Checks.RequiredRegistryEntry>("Elements" , "RegistryCheck");
                 
 
-                // A new serializer with overrides is generated on every call.
-                XmlSerializer serializer = new XmlSerializer(typeof(ApplicationProfile), overrides);
-                return serializer;
+                // A serializer with overrides is generated once and kept for later calls.
+                _serializer = new XmlSerializer(typeof(ApplicationProfile), overrides);
+                return _serializer;
             }
 
             /// <summary>

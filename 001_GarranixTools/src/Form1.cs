@@ -165,7 +165,7 @@ namespace Garranix.Tools
             }
 
             // Only print on A systems!
-            var pv = info.OESIParams == null ? "A" : info.OESIParams["OESI_Version"];
+            var pv = info.OESIParams == null || !info.OESIParams.ContainsKey("OESI_Version") ? "A" : info.OESIParams["OESI_Version"];
             // Only an OESI_Version of exactly "G" skips the print. Missing OESI parameters are
             // treated as "A".
             if (pv.Equals("G"))
@@ -366,12 +366,14 @@ namespace Garranix.Tools
                         {
                             result = check.RunChecks();
                             // Messages are collected only when RunChecks returns. A check that
-                            // throws counts as failed and adds no messages.
+                            // throws counts as failed, with the exception as its one message.
                             messages.AddRange(check.Messages);
                         }
                         catch(Exception exc)
                         {
                             TheLog.WriteLine("Error: System check caused an exception: " + exc);
+                            check.Messages = new List<IMessage> { new SystemCheckMessage(check.Warning ? MessageType.Warning : MessageType.Failure, exc.Message) };
+                            messages.AddRange(check.Messages);
                             result = false;
                         }
                     }));

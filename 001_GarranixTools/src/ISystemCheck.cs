@@ -12,7 +12,7 @@ namespace Garranix.Tools
         /// Result and Warning are separate flags, so a run can pass and still report a warning.
         /// </summary>
         bool Result { get; }
-        IEnumerable<IMessage> Messages { get;}
+        IEnumerable<IMessage> Messages { get; set; }
         PictureBox PictureBox { get; set; }
         string Title { get; }
 

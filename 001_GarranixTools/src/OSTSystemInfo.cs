@@ -130,9 +130,9 @@ namespace Garranix.Tools
                         TheLog.WriteLine("StoreName: {0}", sStoreName);
                         TheLog.WriteLine("terminalNumber: {0}", sTerminalNumber);
                         TheLog.WriteLine("TerminalName: {0}", sTerminalName);
-                        // The indexer throws when OESI_Version is missing or the parameter read
-                        // failed; the catch below then logs it and null is returned.
-                        TheLog.WriteLine("Oesi_Version: {0}", oesiParam["OESI_Version"]);
+                        // OESI_Version is missing when the parameter read failed; it is then logged
+                        // empty.
+                        TheLog.WriteLine("Oesi_Version: {0}", oesiParam.ContainsKey("OESI_Version") ? oesiParam["OESI_Version"] : "");
 
                         return new OSTSystemInfo(sDivisionName , sStoreNumber , sStoreName , sTerminalNumber , sTerminalName , oesiParam);
                     }
@@ -162,20 +162,22 @@ namespace Garranix.Tools
             {
                 SqlCommand cmd = new SqlCommand("USE " + db + "; select * from OESI_Param", sqlConn);
                 cmd.CommandTimeout = 3600;
-                SqlDataReader dr = cmd.ExecuteReader();
-                Dictionary<string, string> dict = new Dictionary<string, string>();
-
-                while (dr.Read())
+                using (SqlDataReader dr = cmd.ExecuteReader())
                 {
-                    // Names and values are trimmed, so a key differing only by padding counts as a
-                    // duplicate.
-                    string paramName = dr["ParamName"].ToString().Trim();
-                    string paramValue = dr["ParamValue"].ToString().Trim();
+                    Dictionary<string, string> dict = new Dictionary<string, string>();
 
-                    dict.Add(paramName, paramValue);
+                    while (dr.Read())
+                    {
+                        // Names and values are trimmed, so a key differing only by padding counts as a
+                        // duplicate.
+                        string paramName = dr["ParamName"].ToString().Trim();
+                        string paramValue = dr["ParamValue"].ToString().Trim();
+
+                        dict.Add(paramName, paramValue);
+                    }
+                    dr.Close();
+                    return dict;
                 }
-                dr.Close();
-                return dict;
             }
             catch (Exception ex)
             {

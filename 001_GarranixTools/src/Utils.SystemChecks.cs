@@ -217,7 +217,7 @@ namespace Garranix.Tools
             if (checks.FailWhen == FailWhen.OneFailed && anyfail)
                 ret = false;
 
-            if (checks.FailWhen == FailWhen.AllFailed && !anypass)
+            if (checks.FailWhen == FailWhen.AllFailed && anyfail && !anypass)
             {
                 messages.Add(new SystemCheckMessage(checks.OnlyWarn ? MessageType.Warning : MessageType.Failure, checks.FailureMessage));
                 ret = false;
@@ -261,7 +261,7 @@ namespace Garranix.Tools
                 try
                 {
                    sqlConn.Open();
-                    string script = fileInfo.OpenText().ReadToEnd();
+                    string script = File.ReadAllText(fileInfo.FullName);
                     System.Data.SqlClient.SqlCommand ExecCmd = new System.Data.SqlClient.SqlCommand(script, sqlConn);
                     ExecCmd.CommandTimeout = 3600;
                     ExecCmd.ExecuteNonQuery();

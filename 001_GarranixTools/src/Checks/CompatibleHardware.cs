@@ -39,7 +39,7 @@ namespace Garranix.Tools.Checks
         /// Memory bounds are in megabytes, matching the MB conversion in RunSingleCheck.
         /// </summary>
         [XmlAttribute]
-        [DefaultValue((int)1024)]
+        [DefaultValue((int)0)]
         public int MinMemory { get; set; }
 
         [XmlAttribute]
@@ -107,10 +107,12 @@ namespace Garranix.Tools.Checks
         /// </summary>
         public CompatibleHardware()
         {
-            // MinMemory 0 here differs from the DefaultValue of 1024 that XmlSerializer uses to
-            // decide when to omit the attribute on write.
+            // These match the DefaultValues that XmlSerializer uses to decide when to omit an
+            // attribute on write, so a saved profile loads with the same values.
             MinMemory = 0;
             MaxMemory = 1048576;
+            MinMemoryX64 = 2048;
+            MaxMemoryX64 = 1048576;
             Architecture = Architecture.All;
             FailureMessage = null;
             Init();

@@ -65,7 +65,7 @@ namespace Garranix.Tools.Checks
         }
 
         [XmlAttribute]
-        [DefaultValue(0)]
+        [DefaultValue(99)]
         public int MaxServicePack
         {
             get;
