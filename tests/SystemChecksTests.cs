@@ -12,14 +12,14 @@ namespace Garranix.Tools.Tests
         private const string Failing = "<ApplicationProfile ApplicationName='G Suite'><UsedChecks><Check>RequiredFiles</Check></UsedChecks>" +
             "<RequiredFiles FailWhen='OneFailed'><File FileName='no-such-file' /></RequiredFiles></ApplicationProfile>";
 
-        private static long BuildContainer(Sandbox box)
+        private static long BuildContainer(Sandbox box, string sNotNeededProfile = Passing)
         {
             byte[] stub = File.ReadAllBytes(Path.Combine(Sandbox.BinDir, "CopyFileLocally.exe"));
             var archive = new MemoryStream();
             using (var zip = new ZipArchive(archive, ZipArchiveMode.Create, true))
             {
                 zip.CreateEntryFromFile(Path.Combine(Sandbox.BinDir, "LORROLIOSystemCheck.exe"), "LORROLIOSystemCheck.exe");
-                Add(zip, "G Suite SQL not needed.profile", Passing);
+                Add(zip, "G Suite SQL not needed.profile", sNotNeededProfile);
                 Add(zip, "OS_G Suite SQL Needed and present.profile", Failing);
                 Add(zip, @"..\x", "outside");
             }
@@ -63,6 +63,20 @@ namespace Garranix.Tools.Tests
                 Assert.Contains("/f=\"OS_G Suite SQL Needed and present.profile\"", log);
                 Assert.Contains("Running RequiredFiles", log);
                 Assert.Contains("Exitcode: 253", log);
+            }
+        }
+
+        [Fact]
+        public void ReadsACheckerThatWritesMuchToStandardError()
+        {
+            using (var box = new Sandbox())
+            {
+                string stubSize = "/SFXStubSize=" + BuildContainer(box, "<ApplicationProfile ApplicationName='G Suite'><UsedChecks><Check>CustomExecutables</Check></UsedChecks>" +
+                    "<CustomExecutables FailWhen='OneFailed'><Executable FileName='sh' Arguments='-c \"seq 30000 >&amp;2\"' /></CustomExecutables></ApplicationProfile>");
+                File.WriteAllText(box.Work + @"\RSDWarnings.log", "");
+
+                Assert.Equal(0, box.Run("SystemChecks.exe", "/silent", "/SFXContainer=container.exe", stubSize));
+                Assert.Contains("29999", box.Log("SystemChecks"));
             }
         }
 

@@ -131,6 +131,14 @@ namespace Garranix.Tools.Tests
                 string standard = box.Export(monitors + "Standard TCP/IP Port");
                 Assert.Contains("\"driver\"=\"tcpmon.dll\"", standard.ToLowerInvariant());
                 Assert.Contains("\"HostName\"=\"labelprinter\"", standard);
+
+                // A reg that cannot import leaves the HP monitor as it was.
+                box.Import("[" + monitors + "HP Standard TCP/IP Port]", "\"Driver\"=\"hpptcpmon.dll\"");
+                File.WriteAllText(box.At("reg"), "#!/bin/sh\n[ \"$1\" = import ] && exit 1\nexec mono " + Path.Combine(Sandbox.BinDir, "reg.exe") + " \"$@\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + box.At("reg")).WaitForExit();
+                box.Environment["PATH"] = box.Work + ":" + System.Environment.GetEnvironmentVariable("PATH");
+                Assert.Equal(0, box.Run("WindowsSettingsUpdate.exe", "/silent"));
+                Assert.Contains("hpptcpmon.dll", box.Export(monitors + "HP Standard TCP/IP Port"));
             }
         }
     }

@@ -128,8 +128,17 @@ namespace Garranix.Tools
                     ExportRegistryKey(exportPath, @"HKLM\SYSTEM\CurrentControlSet\Control\Print\Monitors\HP Standard TCP/IP Port");
                     string regContent = System.IO.File.ReadAllText(exportPath);
 
-                    // The HP key is deleted only after its content has been read into memory, so a
-                    // failed export throws before anything is removed.
+                    // The exported file still names the HP key, so rewriting the name and
+                    // importing recreates the same values under the standard monitor key.
+                    regContent = regContent.Replace("HP Standard TCP/IP Port", "Standard TCP/IP Port");
+                    System.IO.File.WriteAllText(exportPath, regContent);
+                    if (!ImportRegistryFile(exportPath))
+                    {
+                        return false;
+                    }
+
+                    // The HP key is deleted only after its content has been read and imported under
+                    // the standard monitor, so a failed export or import removes nothing.
                     using (RegistryKey printmonitors = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Monitors", true))
                     {
                         if (printmonitors != null)
@@ -137,13 +146,6 @@ namespace Garranix.Tools
                             printmonitors.DeleteSubKeyTree("HP Standard TCP/IP Port");
                         }
                     }
-
-                    // The exported file still names the HP key, so rewriting the name and
-                    // importing recreates the same values under the standard monitor key; deleting
-                    // first keeps the HP key from coming back.
-                    regContent = regContent.Replace("HP Standard TCP/IP Port", "Standard TCP/IP Port");
-                    System.IO.File.WriteAllText(exportPath, regContent);
-                    ImportRegistryFile(exportPath);
 
                     SafeDelete(exportPath);
 
@@ -193,7 +195,7 @@ namespace Garranix.Tools
         {
             string fileName = "\"" + registryFile + "\"";
 
-            Process regKeyProcess = new Process();
+            Process regKeyProcess = null;
             try
             {
                 // The path is quoted so a temp folder with spaces reaches reg as one argument.
@@ -201,12 +203,15 @@ namespace Garranix.Tools
                 if (regKeyProcess != null)
                 {
                     regKeyProcess.WaitForExit();
-                    // Only exit code 0 counts as success; the caller ignores the result and reads
-                    // the export file regardless.
+                    // Only exit code 0 counts as success; on failure the caller keeps the HP
+                    // monitor key.
                     return (regKeyProcess.ExitCode == 0);
                 }
             }
             catch (Exception)
+            {
+            }
+            finally
             {
                 if (regKeyProcess != null)
                     regKeyProcess.Dispose();
@@ -219,7 +224,7 @@ namespace Garranix.Tools
             string fileName = "\"" + exportPath + "\"";
             string keyToExport = "\"" + registryPath + "\"";
 
-            Process regKeyProcess = new Process();
+            Process regKeyProcess = null;
             try
             {
                 regKeyProcess = Process.Start(@"reg", "export " + keyToExport + " " + fileName + " /y");
@@ -230,6 +235,9 @@ namespace Garranix.Tools
                 }
             }
             catch (Exception)
+            {
+            }
+            finally
             {
                 if (regKeyProcess != null)
                     regKeyProcess.Dispose();
@@ -609,8 +617,7 @@ namespace Garranix.Tools
 
             /* Skip accounts that are hidden already */
             var hiddenAccounts = RSDAccount.SpecialAccounts();
-            // Already hidden accounts are compared case-insensitively, unlike the case-sensitive
-            // match in HideAccount.
+            // Already hidden accounts are compared case-insensitively, as in HideAccount.
             administratorAccounts.RemoveAll((n) => hiddenAccounts.Any((a) => a.Equals(n, StringComparison.InvariantCultureIgnoreCase)));
 
             return administratorAccounts;
@@ -637,11 +644,12 @@ namespace Garranix.Tools
 
         private static void HideAccount(List<string> remainingAdmins, string account)
         {
-            // Exact, case-sensitive match: "support" would not be hidden by the "Support" entry.
-            if (remainingAdmins.Any((a) => a.Equals(account)))
+            // Account names are compared ignoring case, as Windows does: "support" is hidden by the
+            // "Support" entry.
+            if (remainingAdmins.Any((a) => a.Equals(account, StringComparison.OrdinalIgnoreCase)))
             {
                 RSDAccount.HideAccount(account);
-                remainingAdmins.Remove(account);
+                remainingAdmins.RemoveAll((a) => a.Equals(account, StringComparison.OrdinalIgnoreCase));
             }
         }
     }

@@ -49,7 +49,7 @@ namespace Garranix.Tools
 
         public bool PrinterExists(string sPrinterName)
         {
-            return Printers.Any(p => p.Equals(sPrinterName, StringComparison.InvariantCultureIgnoreCase));
+            return Printers != null && Printers.Any(p => p.Equals(sPrinterName, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private List<string> GetPrinters()

@@ -49,8 +49,7 @@ namespace Garranix.Tools
             {
                 // The 64-bit view is opened explicitly so a 32-bit process reads the same key as a
                 // 64-bit one.
-                var regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-
+                using (var regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 using (RegistryKey ndpKey = regKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full"))
                 {
                     if (ndpKey != null)
@@ -163,9 +162,11 @@ namespace Garranix.Tools
             startInfo.CreateNoWindow = true;
             var proc = Process.Start(startInfo);
 
-            // Both streams are redirected, so they are drained here before waiting for exit.
+            // Both streams are redirected, so they are drained here before waiting for exit;
+            // stderr is read alongside stdout, so a child filling either pipe cannot block.
+            var errorRead = proc.StandardError.ReadToEndAsync();
             output = proc.StandardOutput.ReadToEnd();
-            string error = proc.StandardError.ReadToEnd();
+            string error = errorRead.Result;
 
             proc.WaitForExit();
 
@@ -212,10 +213,12 @@ namespace Garranix.Tools
             {
                 try
                 {
-                    DirectoryEntry ad = RSDAccount.GetAccount(account);
-                    bool bIsAdministrator = RSDAccount.UserExistsInGroup(ad, sAdminGroupName);
-                    if (bIsAdministrator)
-                        admins.Add(account);
+                    using (DirectoryEntry ad = RSDAccount.GetAccount(account))
+                    {
+                        bool bIsAdministrator = RSDAccount.UserExistsInGroup(ad, sAdminGroupName);
+                        if (bIsAdministrator)
+                            admins.Add(account);
+                    }
                 }
                 catch (Exception ex)
                 {
