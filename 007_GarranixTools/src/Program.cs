@@ -155,9 +155,10 @@ namespace Garranix.Tools
                 catch (Exception oEx)
                 {
                     TheLog.WriteLine(LogType.Error, oEx.Message);
+                    Environment.ExitCode = -1;
 
-                    // Any failure is logged and also shown to the user, because a silent run would
-                    // otherwise give no sign of it.
+                    // Any failure is logged, ends with exit code -1 and is also shown to the user,
+                    // because a silent run would otherwise give no sign of it.
                     System.Windows.Forms.MessageBox.Show(@"Er is een fout opgetreden bij het uitvoeren van deze tool, gelieve contact op te nemen met support.", "Fout!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 finally
