@@ -163,9 +163,9 @@ namespace Garranix.Tools
                 nIter++;
             }
 
-            // Reaching the iteration limit counts as a timeout. The message's "5min" matches only
-            // the 300 s passed by Main.
-            if (nIter >= nMaxIter)
+            // Reaching the iteration limit without a connected agent counts as a timeout. The
+            // message's "5min" matches only the 300 s passed by Main.
+            if (nIter >= nMaxIter && !RSDSQLServerAccess.IsSQLServer2008AgentConnected(sqlConn))
             {
                 TheLog.WriteLine(LogType.Error, "Timeout (5min) expired, Sql Server Agent not connected.");
                 return false;

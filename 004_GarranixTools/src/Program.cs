@@ -156,6 +156,11 @@ namespace Garranix.Tools
 				TheLog.WriteLine(LogType.Error, "Source file parameter not set");
 				return;
 			}
+			if (sTargetFileName == null)
+			{
+				TheLog.WriteLine(LogType.Error, "Target file parameter not set");
+				return;
+			}
 			if (!File.Exists(sLocalFullName))
 			{
 				throw new FileNotFoundException(sLocalFullName);
