@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Garranix.Tools.Tests
 {
-    /// <summary>The checker's window under Xvfb, run the way 007 runs it.</summary>
+    /// <summary>The checker's window under Xvfb, run the way SystemChecks runs it.</summary>
     public class LORROLIOSystemCheckTests
     {
         [Fact]

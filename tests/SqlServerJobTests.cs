@@ -8,7 +8,7 @@ namespace Garranix.Tools.Tests
 {
     /// <summary>
     /// The jobs that talk to SQL Server, against the stand-in that tests/run starts (Windows sign-in
-    /// through its Kerberos realm): EditJob (002), CheckDatabases (006) and the checker's slip (001).
+    /// through its Kerberos realm): EditJob, CheckDatabases and the checker's slip.
     /// </summary>
     public class SqlServerJobTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Garranix.Tools.Tests
 {
-    /// <summary>007: a container (an exe stub, then a zip) unpacked and the checker run from it.</summary>
+    /// <summary>SystemChecks: a container (an exe stub, then a zip) unpacked and the checker run from it.</summary>
     public class SystemChecksTests
     {
         private const string Passing = "<ApplicationProfile ApplicationName='G Suite'><UsedChecks><Check>CompatibleHardware</Check></UsedChecks>" +

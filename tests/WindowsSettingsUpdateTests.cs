@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Garranix.Tools.Tests
 {
-    /// <summary>003, run with /silent on a registry folder, with the ssdal and reg stand-ins.</summary>
+    /// <summary>WindowsSettingsUpdate, run with /silent on a registry folder, with the ssdal and reg stand-ins.</summary>
     public class WindowsSettingsUpdateTests
     {
         private const string CurrentVersion = @"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion]";

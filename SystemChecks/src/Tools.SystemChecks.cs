@@ -5,7 +5,7 @@ using Microsoft.Win32;
 namespace Garranix.Tools
 {
     /// <summary>
-    /// What only SystemChecks needs of Tools; the rest is 003's Tools.cs, compiled in as well.
+    /// What only SystemChecks needs of Tools; the rest is WindowsSettingsUpdate's Tools.cs, compiled in as well.
     /// </summary>
     internal static partial class Tools
     {
