@@ -202,7 +202,7 @@ namespace Garranix.Tools.Tests
         [Fact]
         public void SavedProfileLoadsWithTheBoundsItWasSavedWith()
         {
-            var profile = new ApplicationProfile { CompatibleHardware = new List2<Checks.CompatibleHardware>(), DotNetFrameWork = new List2<Checks.DotNetFrameWork>() };
+            var profile = new ApplicationProfile { CompatibleHardware = new CheckList<Checks.CompatibleHardware>(), DotNetFrameWork = new CheckList<Checks.DotNetFrameWork>() };
             profile.CompatibleHardware.Add(new Checks.CompatibleHardware { MinMemory = 1024, MinMemoryX64 = 2048 });
             profile.DotNetFrameWork.Add(new Checks.DotNetFrameWork { MaxServicePack = 0 });
             string file = Path.Combine(_dir, "saved.profile");

@@ -79,9 +79,9 @@ namespace Garranix.Tools
 								_sql2000Databases = RSDSQLServerAccess.GetDatabases(sSQL2000ConnString);
 
 								TheLog.WriteLine("SQL Server 2000");
-								foreach (var json in _sql2000Databases)
+								foreach (var database in _sql2000Databases)
 								{
-									TheLog.WriteLine(json.Name);
+									TheLog.WriteLine(database.Name);
 								}
 							}
 							else
@@ -98,9 +98,9 @@ namespace Garranix.Tools
 								_sql2008Databases = RSDSQLServerAccess.GetDatabases(sSQL2008ConnString);
 
 								TheLog.WriteLine("SQL Server 2008");
-								foreach (var json in _sql2008Databases)
+								foreach (var database in _sql2008Databases)
 								{
-									TheLog.WriteLine(json.Name);
+									TheLog.WriteLine(database.Name);
 								}
 							}
 							else

@@ -7,7 +7,7 @@ namespace Garranix.Tools
 {
 	internal static class Program
 	{
-		private const StringComparison IcIc = StringComparison.InvariantCultureIgnoreCase;
+		private const StringComparison IgnoreCase = StringComparison.InvariantCultureIgnoreCase;
 
 		private static CommandLine _commandLine;
 
@@ -176,7 +176,7 @@ namespace Garranix.Tools
 
 			// Copying a file onto itself is skipped; paths are compared ignoring case because
 			// Windows paths are case-insensitive.
-			if (!sLocalFullName.Equals(sTargetFullName, IcIc))
+			if (!sLocalFullName.Equals(sTargetFullName, IgnoreCase))
 			{
 				if (File.Exists(sTargetFullName))
 				{

@@ -24,43 +24,43 @@ namespace Garranix.Tools
             public List<string> UsedChecks { get; set; }
 
             [XmlElement]
-            public List2<Checks.CompatibleOS> CompatibleOS { get; set; }
+            public CheckList<Checks.CompatibleOS> CompatibleOS { get; set; }
 
             [XmlElement]
-            public List2<Checks.CompatibleSQL> CompatibleSQL { get; set; }
+            public CheckList<Checks.CompatibleSQL> CompatibleSQL { get; set; }
 
             [XmlElement]
-            public List2<Checks.RequiredSoftware > RequiredSoftware { get; set; }
+            public CheckList<Checks.RequiredSoftware > RequiredSoftware { get; set; }
 
             [XmlElement]
-            public List2<Checks.RequiredFiles> RequiredFiles { get; set; }
+            public CheckList<Checks.RequiredFiles> RequiredFiles { get; set; }
 
             [XmlElement]
-            public List2<Checks.RequiredLibraries> RequiredLibraries { get; set; }
+            public CheckList<Checks.RequiredLibraries> RequiredLibraries { get; set; }
 
             [XmlElement]
-            public List2<Checks.DotNetFrameWork> DotNetFrameWork { get; set; }
+            public CheckList<Checks.DotNetFrameWork> DotNetFrameWork { get; set; }
 
             [XmlElement]
-            public List2<Checks.FreeSpaceNeeded> FreeSpaceNeeded { get; set; }
+            public CheckList<Checks.FreeSpaceNeeded> FreeSpaceNeeded { get; set; }
 
             [XmlElement]
-            public List2<Checks.WindowsUpdates> WindowsUpdates { get; set; }
+            public CheckList<Checks.WindowsUpdates> WindowsUpdates { get; set; }
 
             [XmlElement]
-            public List2<Checks.WebsiteAvailable> WebsiteAvailable { get; set; }
+            public CheckList<Checks.WebsiteAvailable> WebsiteAvailable { get; set; }
 
             [XmlElement]
-            public List2<Checks.CompatibleHardware> CompatibleHardware { get; set; }
+            public CheckList<Checks.CompatibleHardware> CompatibleHardware { get; set; }
 
             [XmlElement]
-            public List2<Checks.CustomExecutables> CustomExecutables { get; set; }
+            public CheckList<Checks.CustomExecutables> CustomExecutables { get; set; }
 
             [XmlElement]
-            public List2<Checks.DVDDrive> DVDDrive { get; set; }
+            public CheckList<Checks.DVDDrive> DVDDrive { get; set; }
 
             [XmlElement]
-            public List2<Checks.RequiredRegistryEntry> RequiredRegistryEntry { get; set; }
+            public CheckList<Checks.RequiredRegistryEntry> RequiredRegistryEntry { get; set; }
 
             private static XmlSerializer _serializer;
 

@@ -77,11 +77,11 @@ namespace Garranix.Tools
             {
                 try
                 {
-                    var systemSystemCheck = SystemChecks.GetSystemCheck(check, profile);
+                    var systemCheck = SystemChecks.GetSystemCheck(check, profile);
                     // An unknown name is reported and skipped while the remaining checks still
                     // load. The result can therefore be shorter than UsedChecks.
-                    if (systemSystemCheck == null) throw new Exception(string.Format("Unknown system check <{0}>, make sure you are using the latest version.", check));
-                    systemchecks.Add(systemSystemCheck);
+                    if (systemCheck == null) throw new Exception(string.Format("Unknown system check <{0}>, make sure you are using the latest version.", check));
+                    systemchecks.Add(systemCheck);
                 }
                 catch (Exception ex)
                 {
@@ -165,10 +165,10 @@ namespace Garranix.Tools
             }
 
             // Only print on A systems!
-            var pv = info.OESIParams == null || !info.OESIParams.ContainsKey("OESI_Version") ? "A" : info.OESIParams["OESI_Version"];
+            var oesiVersion = info.OESIParams == null || !info.OESIParams.ContainsKey("OESI_Version") ? "A" : info.OESIParams["OESI_Version"];
             // Only an OESI_Version of exactly "G" skips the print. Missing OESI parameters are
             // treated as "A".
-            if (pv.Equals("G"))
+            if (oesiVersion.Equals("G"))
             {
                 TheLog.WriteLine("Running on G system, result print not nessesary");
                 return false;
@@ -297,7 +297,7 @@ namespace Garranix.Tools
                 };
                 panel.Controls.Add(lblinfo);
 
-                var nn = 0.0f;
+                var messagesHeight = 0.0f;
 
                 foreach (var m in sc.Messages)
                 {
@@ -315,15 +315,15 @@ namespace Garranix.Tools
                     lbl.Size = new Size(246, 23);
                     lbl.Text = " - " + m.Message;
                     // Messages start 26 px below their heading and stack by the measured heights
-                    // summed in nn.
-                    lbl.Location = new Point(4, top + 26 + (int)nn);
+                    // summed in messagesHeight.
+                    lbl.Location = new Point(4, top + 26 + (int)messagesHeight);
 
                     panel.Controls.Add(lbl);
                     lastlbl = lbl;
                     biggestwidth = Math.Max(biggestwidth, lbl.Width);
 
                     var siz = Utils.GetLabelSize(m.Message, lbl);
-                    nn += siz.Height;
+                    messagesHeight += siz.Height;
                 }
             }
 

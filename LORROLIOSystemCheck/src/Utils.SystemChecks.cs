@@ -170,14 +170,14 @@ namespace Garranix.Tools
 
 
         /// <summary>
-        /// Renames the Elements array of List2&lt;T&gt; in XML, so each check type gets its own
+        /// Renames the Elements array of CheckList&lt;T&gt; in XML, so each check type gets its own
         /// element name.
         /// </summary>
         public static void AddOverride<T>(this XmlAttributeOverrides overrides, string originalName, string newName)
         {
-            XmlAttributes attrs1 = new XmlAttributes();
-            attrs1.XmlElements.Add(new XmlElementAttribute(newName, typeof(T)));
-            overrides.Add(typeof(List2<T>), originalName, attrs1);
+            XmlAttributes attrs = new XmlAttributes();
+            attrs.XmlElements.Add(new XmlElementAttribute(newName, typeof(T)));
+            overrides.Add(typeof(CheckList<T>), originalName, attrs);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace Garranix.Tools
         /// passing element has Deny set. FailWhen.Never never fails, and an empty list always
         /// succeeds. OnlyWarn changes the message type but not the returned result.
         /// </summary>
-        public static bool RunCheck<T>(List2<T> checks ,out List<IMessage> messages)  
+        public static bool RunCheck<T>(CheckList<T> checks ,out List<IMessage> messages)  
         {
             messages = new List<IMessage>();
 

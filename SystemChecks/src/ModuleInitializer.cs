@@ -21,10 +21,10 @@ namespace Garranix.Tools
         private static Assembly CurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
         {
             // The name of the DLL
-            var coreLibrary = typeof(ModuleInitializer).Namespace + ".Resources." + new AssemblyName(args.Name).Name + ".dll";
+            var resourceName = typeof(ModuleInitializer).Namespace + ".Resources." + new AssemblyName(args.Name).Name + ".dll";
 
             // Load the DLL from the selected location
-            var assembly = LoadAssemblyFromResource(coreLibrary);
+            var assembly = LoadAssemblyFromResource(resourceName);
 
             return assembly;
         }

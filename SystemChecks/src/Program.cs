@@ -94,7 +94,7 @@ namespace Garranix.Tools
 
                     bool autoClose = RSDWarnings.WarningFileExists();
 
-                    bool bNeedsSQL2008F = Tools.SystemNeedsSQL2008();
+                    bool bNeedsSQL2008 = Tools.SystemNeedsSQL2008();
                     bool bSQLServerInstalled = Tools.SQLServerInstalled();
                     bool bOpenstoreInstalled = Tools.IsOpenstoreInstalled();
                     bool bSilent = false;
@@ -114,18 +114,18 @@ namespace Garranix.Tools
 
                     // These three checks cover every combination, so profile is never left empty;
                     // the OS_ prefix picks the variant for an installed Openstore.
-                    if (bNeedsSQL2008F)
+                    if (bNeedsSQL2008)
                     {
                         if (bSQLServerInstalled)
                             profile = (bOpenstoreInstalled ? "OS_":"") + "G Suite SQL Needed and present.profile";
                     }
 
-                    if (bNeedsSQL2008F && !bSQLServerInstalled)
+                    if (bNeedsSQL2008 && !bSQLServerInstalled)
                     {                            
                         profile = (bOpenstoreInstalled ? "OS_" : "") + "G Suite SQL Needed not found.profile";
                     }
 
-                    if (!bNeedsSQL2008F)
+                    if (!bNeedsSQL2008)
                     {
                         profile = (bOpenstoreInstalled ? "OS_" : "") + "G Suite SQL not needed.profile";
                     }

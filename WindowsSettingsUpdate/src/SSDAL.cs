@@ -69,10 +69,10 @@ namespace Garranix.Tools
             var printers = new List<string>();
             for (int i = 1; i < lines.Length; i++)
             {
-                String lne = lines[i];
-                if (lne.Contains(':'))
+                String line = lines[i];
+                if (line.Contains(':'))
                 {
-                    printers.Add(lne.Substring(0, lne.IndexOf(':')));
+                    printers.Add(line.Substring(0, line.IndexOf(':')));
                 }
             }
             return printers;

@@ -109,12 +109,12 @@ namespace Garranix.Tools
             }
         }
 
-        public static void ExtractResource(string resourceName1, string target)
+        public static void ExtractResource(string name, string target)
         {
             // The resource name is "<Program namespace>.<name>", with no Resources segment, unlike
             // the names used by ModuleInitializer.
             string ns = typeof(Program).Namespace;
-            string resourceName = ns + "." + resourceName1;
+            string resourceName = ns + "." + name;
 
             using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 public class SystemCheck<T> : ISystemCheck where T : ICheck
     {
-        private List2<T> _checks;
+        private CheckList<T> _checks;
 
 
         public bool Result { get; set; }
@@ -26,7 +26,7 @@ public class SystemCheck<T> : ISystemCheck where T : ICheck
             return first.Title;}
         }
 
-        public SystemCheck(List2<T> checks)
+        public SystemCheck(CheckList<T> checks)
         {
             _checks = checks;
         }

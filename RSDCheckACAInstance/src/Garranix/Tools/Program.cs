@@ -26,8 +26,8 @@ namespace Garranix.Tools
                 }
                 if (Storecenter.IsInstalled())
                 {
-                    var theStorecenterUsing = Storecenter.GetLocalVersion();
-                    TheLog.WriteLine("Storecenter " + theStorecenterUsing + " Installed");
+                    var theStorecenterVersion = Storecenter.GetLocalVersion();
+                    TheLog.WriteLine("Storecenter " + theStorecenterVersion + " Installed");
 
                 }
                 // Each product is checked independently so one log line is written per failing

@@ -6,7 +6,7 @@ namespace Garranix.Tools
 {
 
     [XmlRoot]
-    public class List2<T>
+    public class CheckList<T>
     {
         [XmlAttribute]
         public FailWhen FailWhen { get; set; }
@@ -44,7 +44,7 @@ namespace Garranix.Tools
             }
         }
 
-        public List2()
+        public CheckList()
         {
             _list = new List<T>();
             FailWhen = FailWhen.Never;
