@@ -21,9 +21,7 @@ namespace Garranix.Tools
             // The lookup key is the namespace plus ".Resources." plus the simple assembly name, so
             // version and culture in args.Name are ignored.
             string resourceName = ns + ".Resources." + new AssemblyName(args.Name).Name + ".dll";
-            Assembly assembly = LoadAssemblyFromResource(resourceName);
-
-            return assembly;
+            return LoadAssemblyFromResource(resourceName);
         }
 
         private static Assembly LoadAssemblyFromResource(string sResourceName)
@@ -42,8 +40,7 @@ namespace Garranix.Tools
                 // stream's full Length.
                 resource.Read(assemblyData, 0, assemblyData.Length);
 
-                Assembly assembly = Assembly.Load(assemblyData);
-                return assembly;
+                return Assembly.Load(assemblyData);
             }
         }
 

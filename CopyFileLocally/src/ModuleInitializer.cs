@@ -43,9 +43,7 @@ namespace Garranix.Tools
 				var assemblyData = new Byte[stream.Length];
 				stream.Read(assemblyData, 0, assemblyData.Length);
 
-				var assembly = Assembly.Load(assemblyData);
-
-				return assembly;
+				return Assembly.Load(assemblyData);
 			}
 		}
 

@@ -45,8 +45,7 @@ namespace Garranix.Tools
                 }
                 Byte[] assemblyData = new Byte[stream.Length];
                 stream.Read(assemblyData, 0, assemblyData.Length);
-                Assembly assembly = Assembly.Load(assemblyData);
-                return assembly;
+                return Assembly.Load(assemblyData);
             }
         }
     }

@@ -150,7 +150,7 @@ namespace Garranix.Tools
         static bool WaitForSQLServerAgent(SqlConnection sqlConn, int nTimeoutInSeconds)
         {
             int nIter = 0;
-            int nMaxIter = (int)(nTimeoutInSeconds / 5);
+            int nMaxIter = nTimeoutInSeconds / 5;
 
             while ((!RSDSQLServerAccess.IsSQLServer2008AgentConnected(sqlConn)) && (nIter < nMaxIter))
             {
@@ -214,8 +214,7 @@ namespace Garranix.Tools
 
                 connection.Open();
 
-                bool res = (connection.State == System.Data.ConnectionState.Open);
-                return res;
+                return connection.State == System.Data.ConnectionState.Open;
             }
             catch (Exception ex)
             {
@@ -260,8 +259,7 @@ namespace Garranix.Tools
                 }
                 // A missing Server value gives an empty string, not null. The result is
                 // lower-cased, so callers can compare suffixes case-insensitively.
-                string sqlServer = (openStore.Parameters["Server"].Value as string ?? "").ToLower();
-                return sqlServer;
+                return (openStore.Parameters["Server"].Value as string ?? "").ToLower();
             }
             catch (Exception e)
             {

@@ -104,7 +104,7 @@ namespace Garranix.Tools
             {
                 var lbl = new Label();
                 lbl.AutoSize = true;
-                lbl.Font = new Font("Arial", 15F, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(0)));
+                lbl.Font = new Font("Arial", 15F, FontStyle.Regular, GraphicsUnit.Point, 0);
                 lbl.Location = new Point(82, top + 5);
                 lbl.Size = new Size(113, 23);
                 lbl.Text = check.Title;
@@ -289,7 +289,7 @@ namespace Garranix.Tools
                 var lblinfo = new Label
                 {
                     AutoSize = true,
-                    Font = new Font("Arial", 15F, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(0))),
+                    Font = new Font("Arial", 15F, FontStyle.Regular, GraphicsUnit.Point, 0),
                     ForeColor = SystemColors.ControlDarkDark,
                     Size = new Size(169, 23),
                     Text = sc.Title,
@@ -305,7 +305,7 @@ namespace Garranix.Tools
                     var lbl = new Label
                         {
                             AutoSize = true,
-                            Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(0))),
+                            Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point, 0),
                             ForeColor = Color.Black,
                         };
                     if (m.MessageType == MessageType.Failure) lbl.ForeColor = Color.DarkRed;
@@ -322,8 +322,7 @@ namespace Garranix.Tools
                     lastlbl = lbl;
                     biggestwidth = Math.Max(biggestwidth, lbl.Width);
 
-                    var siz = Utils.GetLabelSize(m.Message, lbl);
-                    messagesHeight += siz.Height;
+                    messagesHeight += Utils.GetLabelSize(m.Message, lbl).Height;
                 }
             }
 
@@ -399,10 +398,8 @@ namespace Garranix.Tools
             var printresult = (_profile.ApplicationName.Equals("Openstore Suite G", StringComparison.InvariantCultureIgnoreCase));
             if (printresult)
             {
-                if (!PrintResult())
-                    WriteShortSummaryToLog();
-                else
-                    WriteShortSummaryToLog();
+                PrintResult();
+                WriteShortSummaryToLog();
             }
 
             if (messages.Count > 0)

@@ -32,7 +32,7 @@ namespace Garranix.Tools
 
                 connection.Open();
 
-                bool ret = (connection.State == System.Data.ConnectionState.Open) ? true : false;
+                bool ret = connection.State == System.Data.ConnectionState.Open;
 
                 connection.Close();
 
@@ -47,8 +47,7 @@ namespace Garranix.Tools
 
         public static bool TestConnection(string sqlConnString)
         {
-            SqlConnection conn = new SqlConnection(sqlConnString);
-            return conn.CanOpenSQLConnection();
+            return new SqlConnection(sqlConnString).CanOpenSQLConnection();
         }
 
         #endregion

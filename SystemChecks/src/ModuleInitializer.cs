@@ -24,9 +24,7 @@ namespace Garranix.Tools
             var resourceName = typeof(ModuleInitializer).Namespace + ".Resources." + new AssemblyName(args.Name).Name + ".dll";
 
             // Load the DLL from the selected location
-            var assembly = LoadAssemblyFromResource(resourceName);
-
-            return assembly;
+            return LoadAssemblyFromResource(resourceName);
         }
 
         // Load the assembly from resources
@@ -42,8 +40,7 @@ namespace Garranix.Tools
                 // A single Read is relied on to fill the whole buffer sized from the stream's
                 // length.
                 stream.Read(buffer, 0, buffer.Length);
-                var returnAssembly = Assembly.Load(buffer);
-                return returnAssembly;
+                return Assembly.Load(buffer);
 
             }
         }

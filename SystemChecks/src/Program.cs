@@ -180,10 +180,9 @@ namespace Garranix.Tools
             string sTargetBase = Path.GetFullPath(sTarget).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             foreach (string sFile in files)
             {
-                string relativeFileName = sFile;
                 // Leading backslashes are trimmed because Path.Combine would treat a rooted name
                 // as absolute and drop the target folder.
-                relativeFileName = relativeFileName.TrimStart(new char[] { '\\' });
+                string relativeFileName = sFile.TrimStart('\\');
 
                 string sFullTargetFile = Path.GetFullPath(Path.Combine(sTarget, relativeFileName));
 

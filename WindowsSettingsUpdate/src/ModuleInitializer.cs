@@ -41,8 +41,7 @@ namespace Garranix.Tools
 
                 byte[] assemblyData = new byte[s.Length];
                 s.Read(assemblyData, 0, assemblyData.Length);
-                var asm = Assembly.Load(assemblyData);
-                return asm;
+                return Assembly.Load(assemblyData);
             }
         }
     }

@@ -287,14 +287,9 @@ namespace Garranix.Tools
             // move on to the next match and end with false.
             foreach (ManagementObject printer in objectCol)
             {
-                var inputArgs = new object[] { sNewPrinterName };
-                
-                var result = printer.InvokeMethod("RenamePrinter", inputArgs);
+                var result = printer.InvokeMethod("RenamePrinter", new object[] { sNewPrinterName });
 
-                var uResult = (uint) result;
-
-                int i = (int)uResult;
-                switch (i)
+                switch ((uint)result)
                 {
                     case 0:
                         return true;

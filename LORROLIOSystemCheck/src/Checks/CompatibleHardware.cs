@@ -39,11 +39,11 @@ namespace Garranix.Tools.Checks
         /// Memory bounds are in megabytes, matching the MB conversion in RunSingleCheck.
         /// </summary>
         [XmlAttribute]
-        [DefaultValue((int)0)]
+        [DefaultValue(0)]
         public int MinMemory { get; set; }
 
         [XmlAttribute]
-        [DefaultValue((int)1048576)]
+        [DefaultValue(1048576)]
         public int MaxMemory { get; set; }
 
         [XmlAttribute]

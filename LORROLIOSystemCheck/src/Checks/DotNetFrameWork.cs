@@ -145,8 +145,7 @@ namespace Garranix.Tools.Checks
                     // MinServicePack is then ignored.
                     if (MaxServicePack > 0)
                     {
-                        TheLog.WriteLine("        Needed SP: {0} - {1}",
-                          new[] { MinServicePack.ToString(), MaxServicePack.ToString() });
+                        TheLog.WriteLine("        Needed SP: {0} - {1}", MinServicePack, MaxServicePack);
                         // The minimum is inclusive and the maximum is exclusive. With Min 1 and
                         // Max 3, SP 1 and SP 2 pass but SP 3 fails.
                         if (sp >= MinServicePack && sp < MaxServicePack)

@@ -22,8 +22,7 @@ public class SystemCheck<T> : ISystemCheck where T : ICheck
         /// Throws when the profile lists no elements for this check, or when _checks is null.
         /// </summary>
         public string Title { get
-        { T first = _checks.Elements.First();
-            return first.Title;}
+        { return _checks.Elements.First().Title; }
         }
 
         public SystemCheck(CheckList<T> checks)
@@ -34,10 +33,9 @@ public class SystemCheck<T> : ISystemCheck where T : ICheck
         public bool RunChecks()
         {
             System.Collections.Generic.List<IMessage> messages;
-           bool ret =  Utils.RunCheck(_checks, out messages);
-            Result = ret;
+            Result = Utils.RunCheck(_checks, out messages);
             Messages = messages;
-            return ret;
+            return Result;
         }
 
         public bool Warning

@@ -34,8 +34,7 @@ namespace Garranix.Tools
                 if (stream == null) { return null; }
                 byte[] ba = new Byte[stream.Length];
                 stream.Read(ba, 0, ba.Length);
-                var assembly = Assembly.Load(ba);
-                return assembly;
+                return Assembly.Load(ba);
             }
         }
     }
