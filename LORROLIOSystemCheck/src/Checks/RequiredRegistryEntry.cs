@@ -143,16 +143,16 @@ namespace Garranix.Tools.Checks
                 return false;
             }
 
-            RegistryKey restrictedRegistry;
+            RegistryKey baseKey;
             switch (searchRegRoot)
             {
                 case SearchRegRoot.None:
                     return false;
                 case SearchRegRoot.HKLM:
-                    restrictedRegistry = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, isWow64 ? RegistryView.Registry32 : RegistryView.Registry64);
+                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, isWow64 ? RegistryView.Registry32 : RegistryView.Registry64);
                     break;
                 case SearchRegRoot.HKCU:
-                    restrictedRegistry = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, isWow64 ? RegistryView.Registry32 : RegistryView.Registry64);
+                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, isWow64 ? RegistryView.Registry32 : RegistryView.Registry64);
                     break;
                 default:
                     return false;
@@ -160,19 +160,19 @@ namespace Garranix.Tools.Checks
 
             if ((!string.IsNullOrEmpty(sRegKey)) && (!string.IsNullOrEmpty(sRegName)) && (!string.IsNullOrEmpty(sRegValue)))
             {
-                using (var restrictedSubKey = restrictedRegistry.OpenSubKey(sRegKey, false))
+                using (var subKey = baseKey.OpenSubKey(sRegKey, false))
                 {
-                    if (restrictedSubKey != null)
+                    if (subKey != null)
                     {
-                        object restrictedValue = restrictedSubKey.GetValue(sRegName);
-                        if (restrictedValue != null)
+                        object regValue = subKey.GetValue(sRegName);
+                        if (regValue != null)
                         {
-                            string checkRestrictedValue = restrictedValue.ToString();
+                            string foundValue = regValue.ToString();
                             // This is a VB Like match with CompareMethod.Text, so it ignores case.
                             // * matches any run of characters, ? matches one character and #
                             // matches one digit. For example, "4.0.30319" matches "4.0.*". The
                             // value goes through ToString first, so a DWORD 1 becomes "1".
-                            if (Microsoft.VisualBasic.CompilerServices.Operators.LikeString(checkRestrictedValue, sRegValue, Microsoft.VisualBasic.CompareMethod.Text))
+                            if (Microsoft.VisualBasic.CompilerServices.Operators.LikeString(foundValue, sRegValue, Microsoft.VisualBasic.CompareMethod.Text))
                             {
                                 TheLog.WriteLine("\tFound: Registry (key/value) <{0}\\{1}={2}>", sRegKey, sRegName, sRegValue);
                                 return true;
@@ -189,12 +189,12 @@ namespace Garranix.Tools.Checks
             }
             if ((!string.IsNullOrEmpty(sRegKey)) && (!string.IsNullOrEmpty(sRegName)) && sRegValue == null)
             {
-                using (var restrictedSubKey = restrictedRegistry.OpenSubKey(sRegKey, false))
+                using (var subKey = baseKey.OpenSubKey(sRegKey, false))
                 {
-                    if (restrictedSubKey != null)
+                    if (subKey != null)
                     {
-                        var restrictedValue = restrictedSubKey.GetValue(sRegName);
-                        if (restrictedValue != null)
+                        var regValue = subKey.GetValue(sRegName);
+                        if (regValue != null)
                         {
                             TheLog.WriteLine("\tFound: Registry (key) <{0}\\{1}>", sRegKey, sRegName);
                             return true;
@@ -205,9 +205,9 @@ namespace Garranix.Tools.Checks
 
             if ((!string.IsNullOrEmpty(sRegKey)) && sRegName == null && sRegValue == null)
             {
-                using (var restrictedSubKey = restrictedRegistry.OpenSubKey(sRegKey, false))
+                using (var subKey = baseKey.OpenSubKey(sRegKey, false))
                 {
-                    if (restrictedSubKey != null)
+                    if (subKey != null)
                     {
                         TheLog.WriteLine("\tFound: Registry (subkey) <{0}>", sRegKey);
                         return true;
